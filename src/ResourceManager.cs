@@ -3,6 +3,7 @@ namespace Prilalin.SecureConnect5.Web.Service
 	using System;
 	using Prilalin.Data;
 	using Prilalin.Data.MSSQL;
+	using Prilalin.SecureConnect5.Web.Data;
 	using Prilalin.SecureConnect5.Web.Data.Dummy;
 	using Prilalin.SecureConnect5.Web.Data.ITF3;
 
