@@ -64,29 +64,30 @@ namespace Prilalin.SecureConnect5.Web.Service
 		/// </summary>
 		public static string ITF3MasterDatabaseConnString(EnvironmentType environment)
 		{
-			// The dictionary is static and unlocked, so concurrent first calls for the same
-			// environment can race on Add and throw.
-			if (s_itf3MasterConnectionStrings.ContainsKey(environment))
-				return s_itf3MasterConnectionStrings[environment];
+			lock (s_itf3MasterConnectionStrings)
+			{
+				if (s_itf3MasterConnectionStrings.ContainsKey(environment))
+					return s_itf3MasterConnectionStrings[environment];
 
-			var type = typeof (EnvironmentType);
-			var memInfo = type.GetMember(environment.ToString()).FirstOrDefault();
-			if (memInfo == null)
-				return null;
-			var connectionStringNames =
-				memInfo.GetCustomAttributes(typeof (EnvironmentTypeNameAttribute))
-					.Cast<EnvironmentTypeNameAttribute>()
-					.Select(etna => "ITF3Master_" + etna.Name)
-					.ToList();
-			// Each EnvironmentTypeNameAttribute name gives a candidate "ITF3Master_<name>" entry;
-			// the first one present in configuration wins, in attribute order.
-			var connectionString =
-				connectionStringNames.Select(name => System.Configuration.ConfigurationManager.ConnectionStrings[name])
-					.Where(css => css != null)
-					.Select(css => css.ConnectionString)
-					.FirstOrDefault();
-			s_itf3MasterConnectionStrings.Add(environment, connectionString);
-			return connectionString;
+				var type = typeof (EnvironmentType);
+				var memInfo = type.GetMember(environment.ToString()).FirstOrDefault();
+				if (memInfo == null)
+					return null;
+				var connectionStringNames =
+					memInfo.GetCustomAttributes(typeof (EnvironmentTypeNameAttribute))
+						.Cast<EnvironmentTypeNameAttribute>()
+						.Select(etna => "ITF3Master_" + etna.Name)
+						.ToList();
+				// Each EnvironmentTypeNameAttribute name gives a candidate "ITF3Master_<name>" entry;
+				// the first one present in configuration wins, in attribute order.
+				var connectionString =
+					connectionStringNames.Select(name => System.Configuration.ConfigurationManager.ConnectionStrings[name])
+						.Where(css => css != null)
+						.Select(css => css.ConnectionString)
+						.FirstOrDefault();
+				s_itf3MasterConnectionStrings.Add(environment, connectionString);
+				return connectionString;
+			}
 		}
 
 		private static EnvironmentType[] s_activeEnvironments;
