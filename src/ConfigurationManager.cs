@@ -21,8 +21,7 @@ namespace Prilalin.SecureConnect5.Web.Service
 			{
 				// Falls back to "ITF3" only when the key is absent; an empty value stays empty and
 				// ResourceManager rejects it as unknown.
-				var dataStoreType = System.Configuration.ConfigurationManager.AppSettings["DataStoreType"] ?? "ITF3";
-				return dataStoreType;
+				return System.Configuration.ConfigurationManager.AppSettings["DataStoreType"] ?? "ITF3";
 			}
 		}
 
